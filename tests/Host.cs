@@ -1,6 +1,8 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Reflection;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -40,5 +42,91 @@ static class Host
     {
         Directory.CreateDirectory(Path.GetDirectoryName(path));
         File.WriteAllText(path, text);
+    }
+
+    /// <summary>
+    /// A copy of the build's resources, with a Version of the test's own.
+    /// </summary>
+    public static string Resources(string version)
+    {
+        string source = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources");
+        string copy = NewFolder();
+        foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
+        {
+            string target = copy + file.Substring(source.Length);
+            Directory.CreateDirectory(Path.GetDirectoryName(target));
+            File.Copy(file, target);
+        }
+        File.WriteAllText(copy + "/Version.bytes", version);
+        return copy;
+    }
+
+    /// <summary>
+    /// A version file that points at the server, with the dotted version and the 4th field.
+    /// </summary>
+    public static string Version(TestServer server, string version, string fake)
+    {
+        return server.Url + "|" + server.Url + "|" + version + "|" + fake + "|0|" + server.Url + "/ForceUpdate.txt|0";
+    }
+
+    /// <summary>
+    /// The scene as the example makes it.
+    /// </summary>
+    public static void StartLauncher()
+    {
+        new GameObject("Launcher").AddComponent<Launcher>();
+        new GameObject("GameManager");
+    }
+
+    /// <summary>
+    /// Steps frames in real time until the condition holds, for 30 seconds at the most.
+    /// </summary>
+    public static bool RunUntil(Func<bool> condition)
+    {
+        Stopwatch clock = Stopwatch.StartNew();
+        double last = 0;
+        while (clock.Elapsed.TotalSeconds < 30)
+        {
+            Thread.Sleep(5);
+            double now = clock.Elapsed.TotalSeconds;
+            Engine.Step((float)(now - last));
+            last = now;
+            if (condition()) return true;
+        }
+        return false;
+    }
+
+    public static bool EnteredGame()
+    {
+        GameObject manager = GameObject.Find("GameManager");
+        return manager != null && manager.GetComponent<MonoBehaviour>() != null;
+    }
+
+    public static string Label(string path)
+    {
+        return GameObject.Find(path).GetComponent<UILabel>().text;
+    }
+
+    /// <summary>
+    /// The newest open message box.
+    /// </summary>
+    public static GameObject MessageBox()
+    {
+        UIPanel[] boxes = UnityEngine.Object.FindObjectsOfType<UIPanel>();
+        return boxes.Length == 0 ? null : boxes[boxes.Length - 1].gameObject;
+    }
+
+    public static string MessageText()
+    {
+        GameObject box = MessageBox();
+        return box == null ? null : box.transform.FindChild("Msg").GetComponent<UILabel>().text;
+    }
+
+    /// <summary>
+    /// Taps the confirm button of the newest open message box.
+    /// </summary>
+    public static void Confirm()
+    {
+        MessageBox().transform.FindChild("Button3/Background").gameObject.SendMessage("OnClick");
     }
 }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 using Xunit;
@@ -42,5 +43,45 @@ public class LauncherTests
         Assert.False(dic.ContainsKey("a", 2));
         Assert.False(dic.ContainsKey("b", 1));
         Assert.Equal("x", dic["a"][1]);
+    }
+}
+
+public class LauncherStartTests
+{
+    [Fact]
+    public void LauncherEntersTheGameWhenTheVersionIsCurrent()
+    {
+        using (TestServer server = new TestServer())
+        {
+            foreach (string fake in new string[] { "1", "0" })
+            {
+                Host.NewScene(Host.Resources(Host.Version(server, "1.0.0.0", "0")));
+                server.Put("/Version.bytes", Host.Version(server, "1.0.0.0", fake));
+                MobileGameDemo.LuaInitHelper.Lua = null;
+                Host.StartLauncher();
+                Transform ui = GameObject.Find("UI Root").transform;
+                Assert.True(ui.FindChild("Logo").gameObject.activeSelf);
+
+                Assert.True(Host.RunUntil(Host.EnteredGame));
+                MonoBehaviour manager = GameObject.Find("GameManager").GetComponent<MonoBehaviour>();
+                Assert.Equal("MobileGameDemo.GameManager", manager.GetType().FullName);
+                Assert.NotNull(manager.GetType().Assembly.GetType("MobileGameDemo.LuaInitHelper").GetField("Lua").GetValue(null));
+                Assert.Equal(FontTextPropertyMgr.GetStr(4500016) + "1.0.0.0", Host.Label("UI Root/BanBen/ZuiXing"));
+                Assert.Equal(FontTextPropertyMgr.GetStr(4500006) + "1.0.0.0", Host.Label("UI Root/BanBen/DanQian"));
+                Assert.Equal(fake == "1", ui.FindChild("BeiJingFake").gameObject.activeSelf);
+                Assert.Equal(fake != "1", ui.FindChild("BeiJing").gameObject.activeSelf);
+            }
+        }
+    }
+
+    [Fact]
+    public void SplitStringToDicReadsThePairs()
+    {
+        Dictionary<string, string> dic = Launcher.SplitStringToDic("isSuccess#=#equal#=#1#&#and#&#needUpdate#=#equal#=#0#&#and#&#isForce#=#equal#=#1");
+        Assert.Equal(3, dic.Count);
+        Assert.Equal("1", dic["isSuccess"]);
+        Assert.Equal("0", dic["needUpdate"]);
+        Assert.Equal("1", dic["isForce"]);
+        Assert.Empty(Launcher.SplitStringToDic(string.Empty));
     }
 }

@@ -32,6 +32,22 @@ namespace UnityEngine
         }
 
         /// <summary>
+        /// The assets of a type in a folder. MoonSharp looks for its Lua scripts with it.
+        /// </summary>
+        public static Object[] LoadAll(string path, Type systemTypeInstance)
+        {
+            List<Object> assets = new List<Object>();
+            string folder = Path.Combine(Engine.ResourcesFolder, path);
+            if (!Directory.Exists(folder)) return assets.ToArray();
+            foreach (string file in Directory.GetFiles(folder))
+            {
+                Object asset = Load(Path.Combine(path, Path.GetFileNameWithoutExtension(file)));
+                if (systemTypeInstance.IsInstanceOfType(asset)) assets.Add(asset);
+            }
+            return assets.ToArray();
+        }
+
+        /// <summary>
         /// The stand-in has nothing to free.
         /// </summary>
         public static void UnloadAsset(Object assetToUnload)
