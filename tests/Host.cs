@@ -1,7 +1,9 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.IO.Compression;
 using System.Reflection;
+using System.Text;
 using System.Threading;
 using UnityEngine;
 using Xunit;
@@ -19,9 +21,17 @@ static class Host
     /// </summary>
     public static void NewScene(string resources = null)
     {
-        Engine.Clear();
         Application.persistentDataPath = NewFolder();
         Engine.ResourcesFolder = resources ?? Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources");
+        Restart();
+    }
+
+    /// <summary>
+    /// Starts over with the same folders, as a later start of the game would.
+    /// </summary>
+    public static void Restart()
+    {
+        Engine.Clear();
         SetStatic(typeof(FontTextPropertyMgr), "propertyCfgList", null);
         SetStatic(typeof(FontTextPropertyMgr), "mCheckUserCfg", false);
     }
@@ -128,5 +138,49 @@ static class Host
     public static void Confirm()
     {
         MessageBox().transform.FindChild("Button3/Background").gameObject.SendMessage("OnClick");
+    }
+
+    public static void RunFor(double seconds)
+    {
+        Stopwatch clock = Stopwatch.StartNew();
+        RunUntil(delegate { return clock.Elapsed.TotalSeconds > seconds; });
+    }
+
+    /// <summary>
+    /// A bundle: a zip file with one entry.
+    /// </summary>
+    public static byte[] Bundle(string entry, byte[] data)
+    {
+        MemoryStream zip = new MemoryStream();
+        using (ZipArchive archive = new ZipArchive(zip, ZipArchiveMode.Create))
+        using (Stream s = archive.CreateEntry(entry).Open())
+        {
+            s.Write(data, 0, data.Length);
+        }
+        return zip.ToArray();
+    }
+
+    public static byte[] Bytes(string text)
+    {
+        return Encoding.UTF8.GetBytes(text);
+    }
+
+    /// <summary>
+    /// What Debug writes while the action runs.
+    /// </summary>
+    public static string Log(Action action)
+    {
+        TextWriter console = Console.Out;
+        StringWriter log = new StringWriter();
+        Console.SetOut(TextWriter.Synchronized(log));
+        try
+        {
+            action();
+        }
+        finally
+        {
+            Console.SetOut(console);
+        }
+        return log.ToString();
     }
 }
