@@ -215,51 +215,36 @@ namespace UnityEngine
             sDestroyQueue.Add(obj);
         }
 
+        /// <summary>
+        /// OnDisable on each live behaviour, then OnDestroy on each that has woken, and only then
+        /// are the object, its children and its components gone.
+        /// </summary>
         internal static void DestroyNow(Object obj)
         {
             if (ReferenceEquals(obj, null) || obj.mDestroyed) return;
+            List<Object> doomed = new List<Object>();
             GameObject go = obj as GameObject;
-            Component c = obj as Component;
-            if (go != null)
+            if (!ReferenceEquals(go, null))
             {
-                DestroyTree(go);
-                Detach(go);
+                Subtree(go, doomed);
             }
-            else if (c != null)
+            else
             {
-                DestroyComponent(c);
-                c.mGameObject.mComponents.Remove(c);
+                doomed.Add(obj);
             }
-            obj.mDestroyed = true;
-        }
-
-        static void DestroyTree(GameObject go)
-        {
-            foreach (Component c in go.mComponents.ToArray())
+            foreach (Object o in doomed)
             {
-                DestroyComponent(c);
-            }
-            foreach (Transform child in go.mTransform.mChildren.ToArray())
-            {
-                DestroyTree(child.mGameObject);
-            }
-            go.mDestroyed = true;
-            go.mTransform.mDestroyed = true;
-        }
-
-        /// <summary>
-        /// OnDisable, then OnDestroy for a component that has woken.
-        /// </summary>
-        static void DestroyComponent(Component c)
-        {
-            MonoBehaviour mb = c as MonoBehaviour;
-            if (!ReferenceEquals(mb, null))
-            {
-                if (mb.mLive)
+                MonoBehaviour mb = o as MonoBehaviour;
+                if (!ReferenceEquals(mb, null) && mb.mLive)
                 {
                     mb.mLive = false;
                     Call(mb, "OnDisable", null);
                 }
+            }
+            foreach (Object o in doomed)
+            {
+                MonoBehaviour mb = o as MonoBehaviour;
+                if (ReferenceEquals(mb, null)) continue;
                 StopCoroutines(mb, null);
                 if (mb.mAwoken)
                 {
@@ -267,7 +252,29 @@ namespace UnityEngine
                 }
                 sBehaviours.Remove(mb);
             }
-            c.mDestroyed = true;
+            foreach (Object o in doomed)
+            {
+                o.mDestroyed = true;
+            }
+            if (!ReferenceEquals(go, null))
+            {
+                Detach(go);
+            }
+            else if (obj is Component)
+            {
+                ((Component)obj).mGameObject.mComponents.Remove((Component)obj);
+            }
+        }
+
+        static void Subtree(GameObject go, List<Object> found)
+        {
+            found.Add(go);
+            found.Add(go.mTransform);
+            found.AddRange(go.mComponents.ToArray());
+            foreach (Transform child in go.mTransform.mChildren.ToArray())
+            {
+                Subtree(child.mGameObject, found);
+            }
         }
 
         internal static void Detach(GameObject go)
