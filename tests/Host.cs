@@ -170,17 +170,20 @@ static class Host
     /// </summary>
     public static string Log(Action action)
     {
-        TextWriter console = Console.Out;
-        StringWriter log = new StringWriter();
-        Console.SetOut(TextWriter.Synchronized(log));
+        TextWriter output = Console.Out, error = Console.Error;
+        StringWriter text = new StringWriter();
+        TextWriter log = TextWriter.Synchronized(text);
+        Console.SetOut(log);
+        Console.SetError(log);
         try
         {
             action();
         }
         finally
         {
-            Console.SetOut(console);
+            Console.SetOut(output);
+            Console.SetError(error);
         }
-        return log.ToString();
+        return text.ToString();
     }
 }

@@ -28,6 +28,9 @@ namespace MobileGameDemo
 
         private void Start()
         {
+            UIEventListener.Get(gameObject).onPress += RegionOnPress;
+            UIEventListener.Get(gameObject).onDrag += RegionOnDrag;
+            UIEventListener.Get(gameObject).onHover += RegionOnHover;
         }
 
         private void Update()
