@@ -53,11 +53,18 @@ public class ClientTests
         bad.mActived = new bool[] { false, false };
         bad.DelayTime = new float[] { 0f };
 
+        GameObject alsoUntouched = new GameObject("AlsoUntouched");
+        ActiveOtherGameObject nullArray = Child("NullArray", root).AddComponent<ActiveOtherGameObject>();
+        nullArray.NeedActiveObjects = new GameObject[] { alsoUntouched };
+        nullArray.DelayTime = new float[] { 0f };
+
         string log = Host.Log(delegate { Engine.Step(0.1f); Engine.Step(0.1f); });
         Assert.False(target.activeSelf);
         Assert.Contains("Root|-|Bad|-|", log);
+        Assert.Contains("节点信息是: Root|-|NullArray|-|", log);
         Assert.DoesNotContain("Root|-|Good|-|", log);
         Assert.True(untouched.activeSelf);
+        Assert.True(alsoUntouched.activeSelf);
     }
 
     [Fact]

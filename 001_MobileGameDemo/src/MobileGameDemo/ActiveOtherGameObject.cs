@@ -23,20 +23,18 @@ namespace MobileGameDemo
         {
             mDeltaTime = 0.0f;
 
-            // A null array clears right, but the length check below still dereferences it.
             if (NeedActiveObjects == null || mActived == null || DelayTime == null)
             {
                 right = false;
             }
-
-            if (NeedActiveObjects.Length != mActived.Length
+            else if (NeedActiveObjects.Length != mActived.Length
                 || NeedActiveObjects.Length != DelayTime.Length
                 || mActived.Length != DelayTime.Length)
             {
                 right = false;
             }
 
-            for (int i = 0; i < NeedActiveObjects.Length; i++)
+            for (int i = 0; right && i < NeedActiveObjects.Length; i++)
             {
                 if (null == NeedActiveObjects[i])
                 {

@@ -414,7 +414,7 @@ namespace OBBResUpdate
                     mCurError = e.Message;
                     UnityEngine.Debug.LogWarning(e.Message);
                     DiskFullOper();
-                    break;
+                    yield break;
                 }
                 finally
                 {
