@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
 using MobileGameDemo;
 using SharpCompress.Compressors.LZMA;
@@ -34,7 +35,22 @@ public class SplitPackTests
             Host.Confirm();
             string abs = PublicInfo.ClientABsPersistentDataPath + "/";
             Assert.True(Host.RunUntil(delegate { return File.Exists(abs + "a.part_complete") && File.Exists(abs + "b.part_complete") && File.Exists(abs + "c.part_complete"); }));
-            Assert.True(Host.RunUntil(delegate { return Host.MessageText() == string.Format(FontTextPropertyMgr.GetStr(4500044), "16b"); }));
+
+            // A part that is gone when the join reads it fails the join as a full disk does: it ends at the
+            // disk-full box, the rest stays, and nothing is marked complete.
+            File.Delete(abs + "c.part");
+            Assert.True(Host.RunUntil(delegate { return Host.MessageText() == FontTextPropertyMgr.GetStr(4500020); }));
+            Host.RunFor(0.2);
+            Assert.False(File.Exists(Application.persistentDataPath + "/OBBFileComplete.txt"));
+            Assert.Equal(new string[] { "a.part", "a.part_complete", "b.part", "b.part_complete", "c.part_complete" },
+                Array.ConvertAll(Directory.GetFiles(abs), Path.GetFileName).OrderBy(name => name, StringComparer.Ordinal));
+
+            // The next start fetches the missing part and joins again.
+            Host.Restart();
+            Host.StartLauncher();
+            Assert.True(Host.RunUntil(delegate { return Host.MessageText() == string.Format(FontTextPropertyMgr.GetStr(4500047), "5b"); }));
+            Host.Confirm();
+            Assert.True(Host.RunUntil(delegate { return Host.MessageText() == string.Format(FontTextPropertyMgr.GetStr(4500044), "5b"); }));
 
             Assert.Equal("firstsecondthird", File.ReadAllText(Application.persistentDataPath + "/sdcard/Android/obb/com.demo.game/main.obb"));
             Assert.Empty(Directory.GetFiles(abs));
@@ -57,7 +73,7 @@ public class SplitPackTests
                 return obb != null && obb.mflag == OBBResUpdate.GameResUpdateMng.EUpdateFlag.eUpdateApk;
             }));
             Host.RunFor(0.3);
-            Assert.Equal(1, server.Count("/OBBFileSize.txt.bytes"));
+            Assert.Equal(2, server.Count("/OBBFileSize.txt.bytes"));
             Assert.Equal(1, server.Count("/a.part"));
         }
     }
