@@ -241,7 +241,7 @@ public class ClientTests
             region.DragObject = proxy;
             region.BeginDragHandle = delegate(GameObject c, GameObject d) { events += "begin " + c.name + ";"; d.SetActive(true); };
             region.EndDragHandle = delegate(GameObject c, GameObject d) { events += "end " + c.name + ";"; };
-            region.DragFailHandle = delegate(GameObject c, GameObject d) { events += "fail " + c.name + ";"; };
+            region.DragFailHandle = delegate(GameObject c, GameObject d) { events += "fail " + c.name + " by " + region.gameObject.name + ";"; };
         }
         Engine.Step(0.02f);
 
@@ -259,12 +259,12 @@ public class ClientTests
         Assert.Equal("begin A;end B;", events);
         Assert.False(proxy.activeSelf);
 
-        // Released with no drop: it fails a frame later.
-        a.gameObject.SendMessage("OnPress", true);
-        a.gameObject.SendMessage("OnPress", false);
+        // Released with no drop: the region it began in fails it a frame later.
+        b.gameObject.SendMessage("OnPress", true);
+        b.gameObject.SendMessage("OnPress", false);
         Assert.True(proxy.activeSelf);
         Engine.Step(0.02f);
-        Assert.Equal("begin A;end B;begin A;fail A;", events);
+        Assert.Equal("begin A;end B;begin B;fail B by B;", events);
         Assert.False(proxy.activeSelf);
     }
 
@@ -373,6 +373,7 @@ public class ClientTests
             p = plane;
             target = slot;
             duration = 1f;
+            alpha = true;
             data = "potion";
         };
         MyOnClickDropItem.OnClickDropStartHandle = delegate(GameObject parent, GameObject target) { events += "start " + parent.name + " " + target.name + ";"; };

@@ -94,10 +94,13 @@ public class MyOnClickDropItem : MonoBehaviour
 		((UITweener)mCloneObject.AddComponent<TweenTransform>()).onFinished.Add(new EventDelegate(TweenTransformFinish));
 		TweenTransform.Begin(mCloneObject, duration, transform, mDropTarget.transform);
 
- 		mCloneObject.AddComponent<TweenAlpha>();
- 		// The fade takes half the flight time, e.g. duration 1 leaves the copy invisible after 0.5
- 		// s while it still moves.
- 		TweenAlpha.Begin(mCloneObject, duration / 2, 0);
+		if(tweenAlpha)
+		{
+			mCloneObject.AddComponent<TweenAlpha>();
+			// The fade takes half the flight time, e.g. duration 1 leaves the copy invisible after 0.5
+			// s while it still moves.
+			TweenAlpha.Begin(mCloneObject, duration / 2, 0);
+		}
 	}
 
 	/// <summary>

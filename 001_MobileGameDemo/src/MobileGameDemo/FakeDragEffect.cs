@@ -35,9 +35,9 @@ namespace MobileGameDemo
 
         private void Update()
         {
-            // A release flagged in RegionOnPress is handled a frame later, so a hover on the drop
-            // target in between can complete the drag first.
-            if (NeedDragFail)
+            // A release flagged in RegionOnPress is handled a frame later by the region the drag
+            // began in, so a hover on the drop target in between can complete the drag first.
+            if (NeedDragFail && CurContanier == gameObject)
             {
                 if (null != DragFailHandle)
                 {

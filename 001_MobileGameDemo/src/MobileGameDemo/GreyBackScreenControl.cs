@@ -24,7 +24,7 @@ namespace MobileGameDemo
         /// </summary>
         private static List<UIWidget> mAllBackSprite = new List<UIWidget>();
         private static List<UIWidget> mAllNeedActive = new List<UIWidget>();
-        private static List<UIWidget> mAllNeedActiveUsedBackBlur = new List<UIWidget>();
+        private static List<GreyBackScreenControl> mAllNeedActiveUsedBackBlur = new List<GreyBackScreenControl>();
 
         public static int AllNeedActiveCount()
         {
@@ -69,7 +69,7 @@ namespace MobileGameDemo
                 {
                     // The last enabled instance that uses blur decides the global gray flag.
                     GreyBackScreenControl.GrayEffect = mGrayEffect;
-                    mAllNeedActiveUsedBackBlur.Add(mSpecifiedBackSprite);
+                    mAllNeedActiveUsedBackBlur.Add(this);
                 }
             }
 
@@ -94,10 +94,10 @@ namespace MobileGameDemo
             {
                 mSpecifiedBackSprite.enabled = false;
                 mAllNeedActive.Remove(mSpecifiedBackSprite);
-                mAllNeedActiveUsedBackBlur.Remove(mSpecifiedBackSprite);
+                mAllNeedActiveUsedBackBlur.Remove(this);
 
-                // This resets the gray flag even if an older blur screen is still open below.
-                GreyBackScreenControl.GrayEffect = false;
+                // The newest blur screen still open decides the gray flag again.
+                GreyBackScreenControl.GrayEffect = mAllNeedActiveUsedBackBlur.Count > 0 && mAllNeedActiveUsedBackBlur[mAllNeedActiveUsedBackBlur.Count - 1].mGrayEffect;
                 if (mAllNeedActive.Count > 0)
                 {
                     // Shows the background that is now on top of the stack again.
