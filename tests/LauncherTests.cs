@@ -10,7 +10,7 @@ public class LauncherTests
     {
         string resources = Host.NewFolder();
         Host.Write(resources + "/LanguageSet.txt", "English,French|English");
-        Host.Write(resources + "/French/FontText.txt", "4500001\tR\u00e9seau\\nlent\n4500001\tConnexion lente\n");
+        Host.Write(resources + "/French/FontText.txt", "4500002\t\n4500001\tR\u00e9seau\\nlent\n4500001\tConnexion lente\n");
 
         Host.NewScene(resources);
         Application.systemLanguage = SystemLanguage.German;
@@ -21,6 +21,8 @@ public class LauncherTests
         Assert.Equal("French", FontTextPropertyMgr.GetLauStr());
         Assert.Equal("Connexion lente", FontTextPropertyMgr.GetStr(4500001));
         Assert.Null(FontTextPropertyMgr.GetStr(4509999));
+        // A line with an id and no text is skipped, and the rest of the table still loads.
+        Assert.Null(FontTextPropertyMgr.GetStr(4500002));
 
         Host.NewScene(resources);
         Host.Write(MobileGameDemo.PublicInfo.ClientUserPersistentDataPath + "/user.cfg", "1\n2\n3\n4\n5\n6\n7\n8\n9\n10\n11\nEnglish\n");
@@ -70,6 +72,23 @@ public class LauncherStartTests
                 Assert.Equal(FontTextPropertyMgr.GetStr(4500006) + "1.0.0.0", Host.Label("UI Root/BanBen/DanQian"));
                 Assert.Equal(fake == "1", ui.FindChild("BeiJingFake").gameObject.activeSelf);
                 Assert.Equal(fake != "1", ui.FindChild("BeiJing").gameObject.activeSelf);
+            }
+
+            // The editor has no SDK to ask, so the update starts at once.
+            Host.NewScene(Host.Resources(Host.Version(server, "1.0.0.0", "0")));
+            Application.platform = RuntimePlatform.WindowsEditor;
+            try
+            {
+                string log = Host.Log(delegate
+                {
+                    Host.StartLauncher();
+                    Assert.True(Host.RunUntil(Host.EnteredGame));
+                });
+                Assert.DoesNotContain("SdkInit", log);
+            }
+            finally
+            {
+                Application.platform = RuntimePlatform.Android;
             }
         }
     }

@@ -20,18 +20,20 @@ public class FontTextPropertyMgr
                 string userConfigFile = string.Format("{0}/{1}", PublicInfo.ClientUserPersistentDataPath, "user.cfg");
                 if (File.Exists(userConfigFile))
                 {
-                    StreamReader sr = new StreamReader(userConfigFile);
-                    int i = 1;
-                    // Skips the first eleven lines, so the language name is read from line 12 of
-                    // user.cfg.
-                    while (i++ < 12)
+                    using (StreamReader sr = new StreamReader(userConfigFile))
                     {
-                        sr.ReadLine();
-                    }
-                    string strLine = sr.ReadLine();
-                    if (strLine != null)
-                    {
-                        mLanguage = strLine;
+                        int i = 1;
+                        // Skips the first eleven lines, so the language name is read from line 12 of
+                        // user.cfg.
+                        while (i++ < 12)
+                        {
+                            sr.ReadLine();
+                        }
+                        string strLine = sr.ReadLine();
+                        if (strLine != null)
+                        {
+                            mLanguage = strLine;
+                        }
                     }
                 }
             }
@@ -69,9 +71,9 @@ public class FontTextPropertyMgr
             {
                 char[] spliter = {'\t'};
                 // Each line is id, tab, text; empty fields are dropped, so repeated tabs count as
-                // one.
+                // one, and a line with no text is skipped.
                 string[] strs = strLine.Split(spliter, StringSplitOptions.RemoveEmptyEntries);
-                if (strs.Length > 0)
+                if (strs.Length > 1)
                 {
                     UInt32 pStrID;
                     string pStr;

@@ -92,6 +92,7 @@ public class Launcher : MonoBehaviour {
     {
         if (Application.platform == RuntimePlatform.OSXEditor || Application.platform == RuntimePlatform.WindowsEditor)
         {
+            GameResUpdateOperationFun();
             return;
         }
         

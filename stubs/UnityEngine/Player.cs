@@ -102,6 +102,7 @@ namespace UnityEngine
         static Application()
         {
             isPlaying = true;
+            platform = RuntimePlatform.Android;
             SystemLanguage language;
             systemLanguage = Enum.TryParse(CultureInfo.CurrentUICulture.Parent.EnglishName, out language) ? language : SystemLanguage.Unknown;
         }
@@ -112,9 +113,9 @@ namespace UnityEngine
         public static bool isPlaying { get; set; }
 
         /// <summary>
-        /// The player runs as the device would.
+        /// The player runs as the device would, unless the host names the editor's platform.
         /// </summary>
-        public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
+        public static RuntimePlatform platform { get; set; }
 
         public static SystemLanguage systemLanguage { get; set; }
 
