@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
 using UnityEngine;
@@ -138,6 +139,19 @@ static class Host
     public static void Confirm()
     {
         MessageBox().transform.FindChild("Button3/Background").gameObject.SendMessage("OnClick");
+    }
+
+    [DllImport("libc")]
+    static extern int symlink(string target, string link);
+
+    /// <summary>
+    /// Puts the file on a disk with no room left: it becomes a link to /dev/full, so a write of
+    /// more than the 4 KB that a FileStream buffers fails with "Disk full".
+    /// </summary>
+    public static void DiskFull(string path)
+    {
+        Directory.CreateDirectory(Path.GetDirectoryName(path));
+        Assert.Equal(0, symlink("/dev/full", path));
     }
 
     public static void RunFor(double seconds)

@@ -127,6 +127,30 @@ public class UpdateFlowTests
     }
 
     [Fact]
+    public void AFileThatCannotBeWrittenEndsTheHotUpdateAtTheDiskFullBox()
+    {
+        using (TestServer server = new TestServer())
+        {
+            Host.NewScene(Host.Resources(Host.Version(server, "1.0.0.0", "0")));
+            HotUpdate(server, Res + "Extra.bytes", "2000");
+            server.Files["/1.0.0.1/" + Res + "Extra.bytes"] = Host.Bundle("LZAMCompressed", new byte[5000]);
+            string abs = PublicInfo.ClientABsPersistentDataPath + "/";
+            Host.Write(abs + "UniqueCode.bytes", File.ReadAllText(Engine.ResourcesFolder + "/UniqueCode.bytes"));
+            Host.Write(abs + "DecompressSuccess", "");
+            Host.DiskFull(abs + Res + "Extra.bytes");
+            Host.StartLauncher();
+            Assert.True(Host.RunUntil(delegate { return Host.MessageText() != null; }));
+            Host.Confirm();
+            Assert.True(Host.RunUntil(delegate { return Host.MessageText() == FontTextPropertyMgr.GetStr(4500020); }));
+            Host.RunFor(0.3);
+
+            // The new version is not written, so the next start updates again.
+            Assert.False(File.Exists(abs + "Version.bytes"));
+            Assert.False(Host.EnteredGame());
+        }
+    }
+
+    [Fact]
     public void ANewInstallEmptiesClientABsAndTheSameOneKeepsIt()
     {
         using (TestServer server = new TestServer())

@@ -93,6 +93,7 @@ namespace GameResUpdate
             {
                 Debug.LogWarning("CommonInfoUpload Finish");
             }
+            www.Dispose();
 
             mFinishCount++;
             // The second finished post destroys the host object; Init recreates it if needed.

@@ -614,6 +614,12 @@ public string ProgressStr
 
                 mContinueDownLoadSameAssetTime++;
 
+                if (mCurWWW != null)
+                {
+                    mCurWWW.Dispose();
+                    mCurWWW = null;
+                }
+
                 StopCoroutine("_downLoad");
 
                 StartCoroutine("_downLoad", mCurrentDownLoadParam);
@@ -859,12 +865,12 @@ public string ProgressStr
 							mMsgBoxObj.transform.FindChild(mMsgBoxMsg).GetComponent<UILabel>().text = String.Format(FontTextPropertyMgr.GetStr(4500017), mServerVersionFile.mVersion, GetSizeStr(mAllNeedDownLoadBytes));
 
 							mDownLoadServerMD5Finish = true;
+							Resources.UnloadAsset(md5Text);
 						}
 						else
 						{
 							Debug.LogError("服务器MD5文件读取错误");
 						}
-						Resources.UnloadAsset(md5Text);
                     };
 
                     serverMD5Param.Add(serverMD5HandleFinishDown);
@@ -1103,6 +1109,14 @@ public string ProgressStr
 
                 ReplaceLocalRes(file, text.bytes);
                 Resources.UnloadAsset(text);
+
+                // A refused path is skipped, but a file that can't be written ends the update at the disk-full box.
+                if (mDiskFullOperHandle)
+                {
+                    mCurWWW.Dispose();
+                    mCurWWW = null;
+                    return;
+                }
 
 
                 mCurrentDownLoadBytes += mCurDownLoadAssetBytes;
@@ -1559,7 +1573,8 @@ public string ProgressStr
             if (allData.Length < start + length)
             {
                 string info = String.Format("{0}, {1}-{2}, out of range", filename, start, length);
-                Debug.LogError("exp");
+                Debug.LogError(info);
+                return null;
             }
 
             byte[] tempData = new byte[length];
