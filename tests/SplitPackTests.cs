@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using MobileGameDemo;
 using SharpCompress.Compressors.LZMA;
@@ -14,21 +15,53 @@ public class SplitPackTests
         return GameObject.Find("Launcher").GetComponent<T>();
     }
 
+    /// <summary>
+    /// Resources that hold the flag and the name's Server.txt, and a server with the same version and
+    /// the name's Server and Size files.
+    /// </summary>
+    static string SplitResources(TestServer server, string flag, string name, string info, string sizes)
+    {
+        string resources = Host.Resources(Host.Version(server, "1.0.0.0", "0"));
+        Host.Write(resources + "/" + flag + ".txt", "");
+        Host.Write(resources + "/" + name + "Server.txt", info);
+        server.Put("/Version.bytes", Host.Version(server, "1.0.0.0", "0"));
+        server.Put("/" + name + "Server.txt.bytes", info);
+        server.Put("/" + name + "Size.txt.bytes", sizes);
+        return resources;
+    }
+
+    /// <summary>
+    /// Resources that ask for the split OBB, and a server that offers it in three parts.
+    /// </summary>
+    static string ObbResources(TestServer server)
+    {
+        string resources = SplitResources(server, "USESPLITOBB", "OBBFile", server.Url + "|main.obb|com.demo.game|guid-6",
+            "<files><file fpath=\"c.part\" size=\"5\" /><file fpath=\"a.part\" size=\"6\" /><file fpath=\"b.part\" size=\"5\" /></files>");
+        server.Put("/c.part", "first");
+        server.Put("/a.part", "second");
+        server.Put("/b.part", "third");
+        return resources;
+    }
+
+    /// <summary>
+    /// Starts the launcher, confirms the download of the size given, and waits for the disk-full box.
+    /// </summary>
+    static void ConfirmUntilDiskFull(string size)
+    {
+        Host.StartLauncher();
+        Assert.True(Host.RunUntil(delegate { return Host.MessageText() == string.Format(FontTextPropertyMgr.GetStr(4500047), size); }));
+        Host.Confirm();
+        Assert.True(Host.RunUntil(delegate { return Host.MessageText() == FontTextPropertyMgr.GetStr(4500020); }));
+        Host.RunFor(0.3);
+    }
+
     [Fact]
     public void SplitObbIsDownloadedJoinedInListOrderThenRestarts()
     {
         using (TestServer server = new TestServer())
         {
-            string resources = Host.Resources(Host.Version(server, "1.0.0.0", "0"));
-            Host.Write(resources + "/USESPLITOBB.txt", "");
-            Host.Write(resources + "/OBBFileServer.txt", server.Url + "|main.obb|com.demo.game|guid-6");
+            string resources = ObbResources(server);
             Host.NewScene(resources);
-            server.Put("/Version.bytes", Host.Version(server, "1.0.0.0", "0"));
-            server.Put("/OBBFileServer.txt.bytes", server.Url + "|main.obb|com.demo.game|guid-6");
-            server.Put("/OBBFileSize.txt.bytes", "<files><file fpath=\"c.part\" size=\"5\" /><file fpath=\"a.part\" size=\"6\" /><file fpath=\"b.part\" size=\"5\" /></files>");
-            server.Put("/c.part", "first");
-            server.Put("/a.part", "second");
-            server.Put("/b.part", "third");
             Host.StartLauncher();
 
             Assert.True(Host.RunUntil(delegate { return Host.MessageText() == string.Format(FontTextPropertyMgr.GetStr(4500047), "16b"); }));
@@ -78,6 +111,24 @@ public class SplitPackTests
         }
     }
 
+    [Fact]
+    public void SplitObbEndsAtTheDiskFullBoxWhenAPartCannotBeSaved()
+    {
+        using (TestServer server = new TestServer())
+        {
+            Host.NewScene(ObbResources(server));
+            server.Files["/a.part"] = new byte[5000];
+            string abs = PublicInfo.ClientABsPersistentDataPath + "/";
+            Host.DiskFull(abs + "a.part");
+            ConfirmUntilDiskFull("16b");
+
+            // The part is not marked saved, so the next start fetches it again, and nothing more is fetched now.
+            Assert.True(File.Exists(abs + "c.part_complete"));
+            Assert.False(File.Exists(abs + "a.part_complete"));
+            Assert.Equal(0, server.Count("/b.part"));
+        }
+    }
+
     /// <summary>
     /// An AllText pack: 10 ASCII digits of header length, the header, then the data.
     /// </summary>
@@ -112,6 +163,27 @@ public class SplitPackTests
         return file.ToArray();
     }
 
+    /// <summary>
+    /// Resources that ask for the first AB pack, and a server that offers it in two packs.
+    /// </summary>
+    static string FirstPackResources(TestServer server, byte[] pack1, byte[] pack2)
+    {
+        string resources = SplitResources(server, "USEFIRSTABPACK", "FirstABPack", server.Url + "|guid-7",
+            "<files><file fpath=\"pack1\" size=\"1000\" /><file fpath=\"pack2\" size=\"2000\" /></files>");
+        server.Files["/pack1"] = pack1;
+        server.Files["/pack2"] = pack2;
+        return resources;
+    }
+
+    /// <summary>
+    /// The decompress threads only end once the pack is built, so after a failure the test ends them.
+    /// </summary>
+    static void StopDecompressThreads()
+    {
+        typeof(FirstABPackResUpdate.GameResUpdateMng).GetField("mBuildOBBFileExcute", BindingFlags.NonPublic | BindingFlags.Instance)
+            .SetValue(Updater<FirstABPackResUpdate.GameResUpdateMng>(), true);
+    }
+
     [Fact]
     public void FirstAbPackIsDecompressedAndUnpackedThenTheMainUpdaterGoesOn()
     {
@@ -119,14 +191,7 @@ public class SplitPackTests
         {
             byte[] pack1 = Lzma(Pack("a-|+b.txt", "bbb", "c.txt", "cccc"));
             byte[] pack2 = Lzma(Pack("d-|+e-|+f.txt", "fff"));
-            string resources = Host.Resources(Host.Version(server, "1.0.0.0", "0"));
-            Host.Write(resources + "/USEFIRSTABPACK.txt", "");
-            Host.Write(resources + "/FirstABPackServer.txt", server.Url + "|guid-7");
-            server.Put("/Version.bytes", Host.Version(server, "1.0.0.0", "0"));
-            server.Put("/FirstABPackServer.txt.bytes", server.Url + "|guid-7");
-            server.Put("/FirstABPackSize.txt.bytes", "<files><file fpath=\"pack1\" size=\"1000\" /><file fpath=\"pack2\" size=\"2000\" /></files>");
-            server.Files["/pack1"] = pack1;
-            server.Files["/pack2"] = pack2;
+            string resources = FirstPackResources(server, pack1, pack2);
 
             foreach (bool pack1Downloaded in new bool[] { false, true })
             {
@@ -161,6 +226,36 @@ public class SplitPackTests
                 Assert.True(Updater<GameResUpdate.GameResUpdateMng>().enabled);
                 Assert.Equal(pack1Downloaded ? fetched : fetched + 1, server.Count("/pack1"));
             }
+        }
+    }
+
+    [Fact]
+    public void FirstAbPackEndsAtTheDiskFullBoxWhenAPackIsNotSavedOrNotUnpacked()
+    {
+        using (TestServer server = new TestServer())
+        {
+            string resources = FirstPackResources(server, new byte[5000], Lzma(Encoding.ASCII.GetBytes("not a pack")));
+            Host.NewScene(resources);
+            string abs = PublicInfo.ClientABsPersistentDataPath + "/";
+            Host.Write(abs + "UniqueCode.bytes", File.ReadAllText(resources + "/UniqueCode.bytes"));
+            Host.Write(abs + "DecompressSuccess", "");
+
+            // pack1 can't be saved: it is not marked downloaded, and pack2 is not fetched.
+            Host.DiskFull(abs + "pack1CompressTemp");
+            ConfirmUntilDiskFull("2.9KB");
+            Assert.False(File.Exists(abs + "pack1_DownLoadComplete"));
+            Assert.Equal(0, server.Count("/pack2"));
+            StopDecompressThreads();
+
+            // pack2 fails on its decompress thread: the box shows all the same, and nothing is built.
+            Host.Restart();
+            File.Delete(abs + "pack1CompressTemp");
+            server.Files["/pack1"] = Lzma(Pack("c.txt", "cccc"));
+            ConfirmUntilDiskFull("2.9KB");
+            Assert.Equal("cccc", File.ReadAllText(abs + "c.txt"));
+            Assert.True(File.Exists(abs + "pack2_DownLoadComplete"));
+            Assert.False(File.Exists(Application.persistentDataPath + "/FirstABPackComplete.txt"));
+            StopDecompressThreads();
         }
     }
 }

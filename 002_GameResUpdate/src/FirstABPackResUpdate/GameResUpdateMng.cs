@@ -297,10 +297,16 @@ namespace FirstABPackResUpdate
 
         public void Update()
         {
+            // A pack that failed to decompress on a thread gets its box here, on the main thread.
+            if (mDecompressFailed)
+            {
+                DiskFullOper();
+            }
+
             if (mDownLoadComplete && compressBytes1.Count == 0 && compressBytes2.Count == 0)
             {
                 mBadConnectObj.SetActive(false);
-                if (!mBuildOBBFileExcute)
+                if (!mBuildOBBFileExcute && !mDecompressFailed)
                 {
                     StartCoroutine(BuildFirstABPack());  
                     mBuildOBBFileExcute = true;
@@ -355,6 +361,11 @@ namespace FirstABPackResUpdate
                 mCurDownLoadAssetProgress = 0;
 
                 ++mContinueDownLoadSameAssetTime;
+                if (mCurWWW != null)
+                {
+                    mCurWWW.Dispose();
+                    mCurWWW = null;
+                }
                 StopCoroutine("_downLoad");
                 StartCoroutine("_downLoad", mCurrentDownLoadParam);
                 mNeedRetryDownLoad = false;
@@ -698,9 +709,13 @@ namespace FirstABPackResUpdate
 
                 HandleFinishDownload fileHandleFinishDown = delegate()
                 {
-                    ReplaceLocalRes(file + "CompressTemp", mCurWWW.bytes);
+                    bool saved = ReplaceLocalRes(file + "CompressTemp", mCurWWW.bytes);
                     mCurWWW.Dispose();
                     mCurWWW = null;
+                    if (!saved)
+                    {
+                        return;
+                    }
 
 
                     FileStream fs = new FileStream(localPath + "_DownLoadComplete", FileMode.Create);    //touch
@@ -715,11 +730,11 @@ namespace FirstABPackResUpdate
 
                     if (compressBytes1.Count > compressBytes2.Count)
                     {
-                        compressBytes2.Enqueue(dcd);
+                        lock (compressBytes2) compressBytes2.Enqueue(dcd);
                     }
                     else
                     {
-                        compressBytes1.Enqueue(dcd);
+                        lock (compressBytes1) compressBytes1.Enqueue(dcd);
                     }
 
 
@@ -737,11 +752,11 @@ namespace FirstABPackResUpdate
 
                 if (compressBytes1.Count > compressBytes2.Count)
                 {
-                    compressBytes2.Enqueue(dcd);
+                    lock (compressBytes2) compressBytes2.Enqueue(dcd);
                 }
                 else
                 {
-                    compressBytes1.Enqueue(dcd);
+                    lock (compressBytes1) compressBytes1.Enqueue(dcd);
                 }
 
                 downLoadAssets();
@@ -756,7 +771,8 @@ namespace FirstABPackResUpdate
                 {
                     try
                     {
-                        DecompressData dcd = compressBytes1.Peek();
+                        DecompressData dcd;
+                        lock (compressBytes1) dcd = compressBytes1.Peek();
 
                         CheckFolder(getPath(dcd.localPath));
 
@@ -772,10 +788,10 @@ namespace FirstABPackResUpdate
                     catch (Exception e)
                     {
                         Debug.LogWarning(e.ToString());
-                        DiskFullOper();
+                        mDecompressFailed = true;
                     }
 
-                    compressBytes1.Dequeue();
+                    lock (compressBytes1) compressBytes1.Dequeue();
                 }
 
 
@@ -795,7 +811,8 @@ namespace FirstABPackResUpdate
                 {
                     try
                     {
-                        DecompressData dcd = compressBytes2.Peek();
+                        DecompressData dcd;
+                        lock (compressBytes2) dcd = compressBytes2.Peek();
                         CheckFolder(getPath(dcd.localPath));
 
                         if (File.Exists(dcd.localPath + "CompressTemp"))
@@ -809,10 +826,10 @@ namespace FirstABPackResUpdate
                     catch (Exception e)
                     {
 						Debug.LogWarning(e.ToString());
-                        DiskFullOper();
+                        mDecompressFailed = true;
                     }
 
-                    compressBytes2.Dequeue();
+                    lock (compressBytes2) compressBytes2.Dequeue();
                 }
 
 
@@ -960,6 +977,7 @@ namespace FirstABPackResUpdate
         }
 
         private bool mDiskFullOperHandle = false;
+        private volatile bool mDecompressFailed = false;
         private bool mGameErrorOperHandle = false;
         void DiskFullOper()
         {

@@ -295,6 +295,11 @@ namespace OBBResUpdate
                 mCurDownLoadAssetProgress = 0;
                 mContinueDownLoadSameAssetTime++;
 
+                if (mCurWWW != null)
+                {
+                    mCurWWW.Dispose();
+                    mCurWWW = null;
+                }
                 StopCoroutine("_downLoad");
                 StartCoroutine("_downLoad", mCurrentDownLoadParam);
                 mNeedRetryDownLoad = false;
@@ -663,7 +668,12 @@ namespace OBBResUpdate
             HandleFinishDownload handleFinishDown = delegate
             {
 
-                ReplaceLocalRes(file, mCurWWW.bytes);
+                if (!ReplaceLocalRes(file, mCurWWW.bytes))
+                {
+                    mCurWWW.Dispose();
+                    mCurWWW = null;
+                    return;
+                }
                 mCurrentDownLoadBytes += mCurDownLoadAssetBytes;
                 mCurDownLoadAssetProgress = 0;
                 mCurWWW.Dispose();
@@ -687,9 +697,9 @@ namespace OBBResUpdate
             {
                 CheckFolder(getPath(path));
                 f = new FileStream(path, FileMode.Create);
-                fStream = new FileStream(path + "_complete", FileMode.Create);
                 f.Write(data, 0, data.Length);
                 f.Flush();
+                fStream = new FileStream(path + "_complete", FileMode.Create);
             }
             catch (System.IO.IOException)
             {
