@@ -21,15 +21,15 @@ namespace MobileGameDemo
 		{
 			if(null != PressArea1)
 			{
-				UIWidget PressAreaWidth = PressArea1.GetComponent<UIWidget> ();
+				UIWidget PressAreaWidget = PressArea1.GetComponent<UIWidget> ();
 				// Shifts a center-origin x to a left-origin x, then moves it to the right edge.
 				// For example, x=0, wight=1280 and width=200 give 740, so CenterX is about 0.578.
-				float Area1OffsetX = PressArea1.transform.localPosition.x + wight / 2 + PressAreaWidth.width /2f;
-				float Area1OffsetY = PressArea1.transform.localPosition.y - height / 2 + PressAreaWidth.height /2f;
+				float Area1OffsetX = PressArea1.transform.localPosition.x + wight / 2 + PressAreaWidget.width /2f;
+				float Area1OffsetY = PressArea1.transform.localPosition.y - height / 2 + PressAreaWidget.height /2f;
 				float Area1CenterX =  Area1OffsetX / wight;
 				float Area1CenterY =  Area1OffsetY / height;
-				float Area1Width = PressAreaWidth.width / wight;
-				float Area1Hight = PressAreaWidth.height/ height;
+				float Area1Width = PressAreaWidget.width / wight;
+				float Area1Hight = PressAreaWidget.height/ height;
 
 				// The packed vector is (left, right, bottom, top) in UV. Y is stored offset by +1
 				// because the y offset subtracts height/2.
@@ -45,16 +45,16 @@ namespace MobileGameDemo
 
 			if(null != PressArea2)
 			{
-				UIWidget PressAreaWidth = PressArea2.GetComponent<UIWidget> ();
-				float Area1OffsetX = PressArea2.transform.localPosition.x + wight / 2 + PressAreaWidth.width /2f;
-				float Area1OffsetY = PressArea2.transform.localPosition.y - height / 2 + PressAreaWidth.height /2f;
-				float Area1CenterX =  Area1OffsetX / wight;
-				float Area1CenterY =  Area1OffsetY / height;
-				float Area1Width = PressAreaWidth.width / wight;
-				float Area1Hight = PressAreaWidth.height/ height;
+				UIWidget PressAreaWidget = PressArea2.GetComponent<UIWidget> ();
+				float Area2OffsetX = PressArea2.transform.localPosition.x + wight / 2 + PressAreaWidget.width /2f;
+				float Area2OffsetY = PressArea2.transform.localPosition.y - height / 2 + PressAreaWidget.height /2f;
+				float Area2CenterX =  Area2OffsetX / wight;
+				float Area2CenterY =  Area2OffsetY / height;
+				float Area2Width = PressAreaWidget.width / wight;
+				float Area2Hight = PressAreaWidget.height/ height;
 
 				BackTexture.material.SetVector ("_EmptyFiled2",
-					new Vector4 (Area1CenterX - Area1Width, Area1CenterX, 1 + Area1CenterY - Area1Hight, 1+ Area1CenterY));
+					new Vector4 (Area2CenterX - Area2Width, Area2CenterX, 1 + Area2CenterY - Area2Hight, 1+ Area2CenterY));
 			}
 			else
 			{
