@@ -91,7 +91,7 @@ public class MyOnClickDropItem : MonoBehaviour
 		}
 
 
-		((UITweener)mCloneObject.AddComponent<TweenTransform>()).onFinished.Add(new EventDelegate(TweenTransformFinish));
+		mCloneObject.AddComponent<TweenTransform>().onFinished.Add(new EventDelegate(TweenTransformFinish));
 		TweenTransform.Begin(mCloneObject, duration, transform, mDropTarget.transform);
 
 		if(tweenAlpha)

@@ -121,7 +121,7 @@ namespace MobileGameDemo
             }
             else
             {
-                // mDelay is only set false in the shown code, so this branch is never entered.
+                // Nothing sets mDelay to true, so this branch is never entered.
                 if(mDelay)
                 {
                     if (null != mUISlider)

@@ -136,7 +136,7 @@ namespace MobileGameDemo
                             // x≈(sqrt(165²-82.5²))*2≈285.8 and y≈155.6.
                             float error = (mUISprite.fillAmount > 0.5) ? 0.5f - (1 - mUISprite.fillAmount) : 0.5f - mUISprite.fillAmount;
                             FuwenTrans.transform.localScale = new Vector3(
-                                (float)System.Math.Sqrt((double)((float)System.Math.Pow(165, 2) - (float)System.Math.Pow(330 * error, 2))) * 2,
+                                (float)System.Math.Sqrt((float)System.Math.Pow(165, 2) - (float)System.Math.Pow(330 * error, 2)) * 2,
                                 270 - 457.4468f * error,
                                 0);
                             if (mUISprite.fillAmount >= 0.3f)

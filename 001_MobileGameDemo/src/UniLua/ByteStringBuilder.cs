@@ -34,8 +34,7 @@ namespace UniLua
 				node = node.Next;
 			}
 
-			string str = new string(chs);
-			return str;
+			return new string(chs);
 		}
 
 		public ByteStringBuilder Append(byte[] bytes, int start, int length)
