@@ -67,22 +67,22 @@ public class Launcher : MonoBehaviour {
 		//资源检査完成,进游戏
         DontDestroyOnLoad(GameObject.Find("UI Root"));
 
-        TextAsset DLLsByte2 = GameResUpdateMng.OpenTextWithAssetBundle("Client/GameRes/Resources/protobuf-net.bytes");
-        Assembly protobuf_net = Assembly.Load(DLLsByte2.bytes);
+        TextAsset protobufNetBytes = GameResUpdateMng.OpenTextWithAssetBundle("Client/GameRes/Resources/protobuf-net.bytes");
+        Assembly protobuf_net = Assembly.Load(protobufNetBytes.bytes);
 
-        TextAsset DLLsByte3 = GameResUpdateMng.OpenTextWithAssetBundle("Client/GameRes/Resources/ProtobufSerializer.bytes");
-        Assembly ProtobufSerializer = Assembly.Load(DLLsByte3.bytes);
+        TextAsset serializerBytes = GameResUpdateMng.OpenTextWithAssetBundle("Client/GameRes/Resources/ProtobufSerializer.bytes");
+        Assembly ProtobufSerializer = Assembly.Load(serializerBytes.bytes);
 
-        TextAsset DLLsByte4 = GameResUpdateMng.OpenTextWithAssetBundle("Client/GameRes/Resources/Msg.bytes");
-        Assembly msg = Assembly.Load(DLLsByte4.bytes);
+        TextAsset msgBytes = GameResUpdateMng.OpenTextWithAssetBundle("Client/GameRes/Resources/Msg.bytes");
+        Assembly msg = Assembly.Load(msgBytes.bytes);
 
 
-        TextAsset DLLsByte = GameResUpdateMng.OpenTextWithAssetBundle("Client/GameRes/Resources/Client.bytes");
-        Assembly asm = Assembly.Load(DLLsByte.bytes);
+        TextAsset clientBytes = GameResUpdateMng.OpenTextWithAssetBundle("Client/GameRes/Resources/Client.bytes");
+        Assembly asm = Assembly.Load(clientBytes.bytes);
         
-        Type OBBResMngTyp = asm.GetType("MobileGameDemo.GameManager");
+        Type gameManagerType = asm.GetType("MobileGameDemo.GameManager");
 
-        GameObject.Find("GameManager").AddComponent(OBBResMngTyp);
+        GameObject.Find("GameManager").AddComponent(gameManagerType);
 	}
 
 	/// <summary>
