@@ -53,7 +53,7 @@ namespace GameResUpdate
         {
             get
             {
-                return mServerVersionFileIP; ;
+                return mServerVersionFileIP;
             }
            
         }
@@ -155,7 +155,7 @@ public int Prograss
 
                 if (mAllNeedDownLoadBytes != 0)
                 {
-                    return (int)(((float)mCurrentDownLoadBytes + (float)mCurDownLoadAssetBytes * mCurDownLoadAssetProgress) / (float)mAllNeedDownLoadBytes * 100);
+                    return (int)((mCurrentDownLoadBytes + mCurDownLoadAssetBytes * mCurDownLoadAssetProgress) / mAllNeedDownLoadBytes * 100);
                 }
 
                 return 0;
@@ -172,7 +172,7 @@ public string ProgressStr
                 {
                     return (mAllNeedDownLoadBytes / 1024) + "KB/" + (mAllNeedDownLoadBytes / 1024) + "KB";
                 }
-                return (int)((float)mCurrentDownLoadBytes + (float)mCurDownLoadAssetBytes * mCurDownLoadAssetProgress) / 1024 + "KB/" + (mAllNeedDownLoadBytes / 1024) + "KB";
+                return (int)(mCurrentDownLoadBytes + mCurDownLoadAssetBytes * mCurDownLoadAssetProgress) / 1024 + "KB/" + (mAllNeedDownLoadBytes / 1024) + "KB";
             }
         }
 
@@ -182,7 +182,7 @@ public string ProgressStr
             {
                 if (mAllNeedDecompressAssetCount != 0)
                 {
-                    return (int)((float)mCurrentDecompressAssetCount / (float)mAllNeedDecompressAssetCount * 100f);  
+                    return (int)((float)mCurrentDecompressAssetCount / mAllNeedDecompressAssetCount * 100f);  
                 }
 
                 return 0;
@@ -786,7 +786,7 @@ public string ProgressStr
             mWaitSingleBytesDownLoadLimit = 6f;
             mContinueDownloadFailCount = 1;
 
-            string serverVersionFilePath = (ServerVersionFileRootPath + "/Version.bytes") + "?_t=" + System.Guid.NewGuid().ToString().Replace("-", string.Empty);
+            string serverVersionFilePath = ServerVersionFileRootPath + "/" + SZVersionFile + "?_t=" + System.Guid.NewGuid().ToString().Replace("-", string.Empty);
 
             List<System.Object> serverVersionParam = new List<object>();
             serverVersionParam.Add(serverVersionFilePath);
@@ -1230,17 +1230,17 @@ public string ProgressStr
                 return;
             }
 
-            GameObject diskFull = Instantiate(Launcher.GetPrefab(mMsgBoxPrefab)) as GameObject;
+            GameObject gameError = Instantiate(Launcher.GetPrefab(mMsgBoxPrefab)) as GameObject;
 
-            diskFull.GetComponent<UIPanel>().depth = 40;
+            gameError.GetComponent<UIPanel>().depth = 40;
 
-            diskFull.transform.FindChild(mMsgBoxMsg).GetComponent<UILabel>().text = FontTextPropertyMgr.GetStr(4500021);
+            gameError.transform.FindChild(mMsgBoxMsg).GetComponent<UILabel>().text = FontTextPropertyMgr.GetStr(4500021);
 
-            SetLableWhitShadow(diskFull, mMsgBoxConfirmButtonLebel, "Shadow", FontTextPropertyMgr.GetStr(4500009));
+            SetLableWhitShadow(gameError, mMsgBoxConfirmButtonLebel, "Shadow", FontTextPropertyMgr.GetStr(4500009));
 
-            AddChild(GameObject.Find("UI Root"), diskFull);
+            AddChild(GameObject.Find("UI Root"), gameError);
 
-            UIEventListener el = UIEventListener.Get(diskFull.transform.FindChild(mMsgBoxConfirmButton).gameObject);
+            UIEventListener el = UIEventListener.Get(gameError.transform.FindChild(mMsgBoxConfirmButton).gameObject);
 
             el.onClick += ExitGame;
 
@@ -1459,9 +1459,7 @@ public string ProgressStr
             var tpath = string.Format("{0}/{1}", PublicInfo.ClientABsPersistentDataPath, path + mServerFileSuffix);
             if (!File.Exists(tpath))
             {
-                UnityEngine.Object textObj = Resources.Load(path);
-
-                TextAsset text = textObj as TextAsset;
+                TextAsset text = Resources.Load(path) as TextAsset;
                 retStr = text.text;
             }
             else
@@ -1506,9 +1504,7 @@ public string ProgressStr
 
             if (!File.Exists(tPath))
             {
-                UnityEngine.Object textObj = Resources.Load(path);
-
-                TextAsset temp = textObj as TextAsset;
+                TextAsset temp = Resources.Load(path) as TextAsset;
                 if (temp == null)
                 {
                     mCurError = "load : " + path + " bundleFile error!!!";
@@ -1531,11 +1527,11 @@ public string ProgressStr
                 }
             }
 
-            UnityEngine.Object textObj2 = file.Load(getFileName(path, true));
+            UnityEngine.Object textObj = file.Load(getFileName(path, true));
 
             file.Unload(false);
 
-            return textObj2 as TextAsset;
+            return textObj as TextAsset;
 
         }
 
