@@ -180,7 +180,7 @@ public class SplitPackTests
     /// </summary>
     static void StopDecompressThreads()
     {
-        typeof(FirstABPackResUpdate.GameResUpdateMng).GetField("mBuildOBBFileExcute", BindingFlags.NonPublic | BindingFlags.Instance)
+        typeof(FirstABPackResUpdate.GameResUpdateMng).GetField("mBuildFirstABPackExcute", BindingFlags.NonPublic | BindingFlags.Instance)
             .SetValue(Updater<FirstABPackResUpdate.GameResUpdateMng>(), true);
     }
 

@@ -19,7 +19,7 @@ namespace FirstABPackResUpdate
         private string ServerRootPahtCareVersion = string.Empty;
         private string FirstABPackGuid = string.Empty;
 
-        const string SZMD5FileName = "FirstABPackSize.txt";
+        const string SZFileSizeFileName = "FirstABPackSize.txt";
         private static string mServerFileSuffix = ".bytes";
 
         const string FirstABPackFileServerName = "FirstABPackServer.txt";
@@ -39,7 +39,7 @@ namespace FirstABPackResUpdate
         private int mAllNeedDownLoadBytes;
         private int mCurrentDownLoadBytes;
         private bool mDownLoadComplete;
-        private bool mBuildOBBFileExcute;
+        private bool mBuildFirstABPackExcute;
         private bool mForceTermination;
         private int mContinueDownLoadSameAssetTime;
         private bool mNeedRetryDownLoad;
@@ -87,20 +87,20 @@ namespace FirstABPackResUpdate
 
             Screen.sleepTimeout = SleepTimeout.NeverSleep;
 
-            mProgreeObj = (GameObject.Find("UI Root").transform.FindChild(mProgress)).gameObject;
+            mProgreeObj = GameObject.Find("UI Root").transform.FindChild(mProgress).gameObject;
             mProgressSlider = mProgreeObj.GetComponent<UISlider>();
-            mProgressLabel = (mProgreeObj.transform.FindChild(mProgressText)).GetComponent<UILabel>();
+            mProgressLabel = mProgreeObj.transform.FindChild(mProgressText).GetComponent<UILabel>();
             mProgreeObj.SetActive(false);
 
             mMsgBoxObj = GameObject.Instantiate(Launcher.GetPrefab(mMsgBoxPrefab)) as GameObject;
             AddChild(GameObject.Find("UI Root"), mMsgBoxObj);
-            UIEventListener listener = UIEventListener.Get((mMsgBoxObj.transform.FindChild(mMsgBoxConfirmButton)).gameObject);
+            UIEventListener listener = UIEventListener.Get(mMsgBoxObj.transform.FindChild(mMsgBoxConfirmButton).gameObject);
             listener.onClick = MsgBoxConfirmButtonOnClick;
             mMsgBoxObj.SetActive(false);
 
-            mBadConnectObj = (GameObject.Find("UI Root").transform.FindChild("BadConnect")).gameObject;
-            mDecompressProgress1 = (GameObject.Find("UI Root").transform.FindChild("DecompressProgress1")).gameObject;
-            mDecompressProgress2 = (GameObject.Find("UI Root").transform.FindChild("DecompressProgress2")).gameObject;
+            mBadConnectObj = GameObject.Find("UI Root").transform.FindChild("BadConnect").gameObject;
+            mDecompressProgress1 = GameObject.Find("UI Root").transform.FindChild("DecompressProgress1").gameObject;
+            mDecompressProgress2 = GameObject.Find("UI Root").transform.FindChild("DecompressProgress2").gameObject;
 
             mBadConnectObj.GetComponent<UILabel>().text = FontTextPropertyMgr.GetStr(4500001);
 
@@ -172,7 +172,7 @@ namespace FirstABPackResUpdate
                 }
                 else
                 {
-                    progress = (mAllNeedDownLoadBytes != 0) ? (int)((mCurrentDownLoadBytes + mCurDownLoadAssetBytes * mCurDownLoadAssetProgress) / ((float)mAllNeedDownLoadBytes) * 100.0f) : 0;
+                    progress = (mAllNeedDownLoadBytes != 0) ? (int)((mCurrentDownLoadBytes + mCurDownLoadAssetBytes * mCurDownLoadAssetProgress) / mAllNeedDownLoadBytes * 100.0f) : 0;
                 }
                 return progress;
             }
@@ -197,8 +197,7 @@ namespace FirstABPackResUpdate
         {
             get
             {
-                int progress = (int)((mAllNeedDecompressAssetCount1 != 0) ? ((float)mCurrentDecompressAssetCount1 / ((float)mAllNeedDecompressAssetCount1)) * 100.0f : 0);
-                return progress;
+                return (int)((mAllNeedDecompressAssetCount1 != 0) ? ((float)mCurrentDecompressAssetCount1 / mAllNeedDecompressAssetCount1) * 100.0f : 0);
             }
         }
 
@@ -214,8 +213,7 @@ namespace FirstABPackResUpdate
         {
             get
             {
-                int progress = (int)((mAllNeedDecompressAssetCount2 != 0) ? ((float)mCurrentDecompressAssetCount2 / ((float)mAllNeedDecompressAssetCount2)) * 100.0f : 0);
-                return progress;
+                return (int)((mAllNeedDecompressAssetCount2 != 0) ? ((float)mCurrentDecompressAssetCount2 / mAllNeedDecompressAssetCount2) * 100.0f : 0);
             }
         }
 
@@ -306,10 +304,10 @@ namespace FirstABPackResUpdate
             if (mDownLoadComplete && compressBytes1.Count == 0 && compressBytes2.Count == 0)
             {
                 mBadConnectObj.SetActive(false);
-                if (!mBuildOBBFileExcute && !mDecompressFailed)
+                if (!mBuildFirstABPackExcute && !mDecompressFailed)
                 {
                     StartCoroutine(BuildFirstABPack());  
-                    mBuildOBBFileExcute = true;
+                    mBuildFirstABPackExcute = true;
                 }
                 return;
             }
@@ -378,7 +376,7 @@ namespace FirstABPackResUpdate
                 mRetring = true;
 
                 mMsgBoxObj.SetActive(true);
-                (mMsgBoxObj.transform.FindChild(mMsgBoxMsg)).GetComponent<UILabel>().text = FontTextPropertyMgr.GetStr(4500008);
+                mMsgBoxObj.transform.FindChild(mMsgBoxMsg).GetComponent<UILabel>().text = FontTextPropertyMgr.GetStr(4500008);
 
                 SetLableWhitShadow(mMsgBoxObj, mMsgBoxConfirmButtonLebel, "Shadow", FontTextPropertyMgr.GetStr(4500009));
             }
@@ -418,11 +416,11 @@ namespace FirstABPackResUpdate
                         mProgressSlider.value = Prograss / 100f;
 
                         SetLableWhitShadow(mDecompressProgress1, mProgressPrompt, "Shadow", FontTextPropertyMgr.GetStr(4500049) + mPointStr);
-                        (mDecompressProgress1.transform.FindChild(mProgressText)).GetComponent<UILabel>().text = DecompressPrograssStr1 + " (" + compressBytes1.Count.ToString() + ")";
+                        mDecompressProgress1.transform.FindChild(mProgressText).GetComponent<UILabel>().text = DecompressPrograssStr1 + " (" + compressBytes1.Count.ToString() + ")";
                         mDecompressProgress1.GetComponent<UISlider>().value = DecompressPrograss1 / 100f;
 
                         SetLableWhitShadow(mDecompressProgress2, mProgressPrompt, "Shadow", FontTextPropertyMgr.GetStr(4500049) + mPointStr);
-                        (mDecompressProgress2.transform.FindChild(mProgressText)).GetComponent<UILabel>().text = DecompressPrograssStr2 + " (" + compressBytes2.Count.ToString() + ")";
+                        mDecompressProgress2.transform.FindChild(mProgressText).GetComponent<UILabel>().text = DecompressPrograssStr2 + " (" + compressBytes2.Count.ToString() + ")";
                         mDecompressProgress2.GetComponent<UISlider>().value = DecompressPrograss2 / 100f;
                     }
                     break;
@@ -576,9 +574,9 @@ namespace FirstABPackResUpdate
             mContinueDownloadFailCount = 1;
 
             //FirstABPackServer.txt 版本号
-            string OBBFileServerInfo = ServerRootPahtCareVersion + "/" + FirstABPackFileServerName + mServerFileSuffix;
+            string firstABPackServerInfo = ServerRootPahtCareVersion + "/" + FirstABPackFileServerName + mServerFileSuffix;
             List<System.Object> serverVersionParam = new List<System.Object>();
-            serverVersionParam.Add(OBBFileServerInfo);
+            serverVersionParam.Add(firstABPackServerInfo);
       
             mDownLoadServerMD5 = true; 
             HandleFinishDownload serverVersionHandleFinishDown = delegate()
@@ -594,8 +592,7 @@ namespace FirstABPackResUpdate
                 if (serverInfo[1].Equals(FirstABPackGuid))
                 {
                     //需要下载FirstABPackSize.txt
-                    const string fileSizeServerName = SZMD5FileName;
-                    string fileSizeServerInfo = ServerRootPahtCareVersion + "/" + fileSizeServerName + mServerFileSuffix;
+                    string fileSizeServerInfo = ServerRootPahtCareVersion + "/" + SZFileSizeFileName + mServerFileSuffix;
 
                     List<System.Object> fileSizeIP = new List<System.Object>();
                     fileSizeIP.Add(fileSizeServerInfo);
@@ -620,7 +617,7 @@ namespace FirstABPackResUpdate
                                 mMsgBoxObj.SetActive(true);
                                 SetLableWhitShadow(mMsgBoxObj, mMsgBoxConfirmButtonLebel, "Shadow", FontTextPropertyMgr.GetStr(4500046));
 
-                                (mMsgBoxObj.transform.FindChild(mMsgBoxMsg)).GetComponent<UILabel>().text = String.Format(FontTextPropertyMgr.GetStr(4500047), GetSizeStr(mAllNeedDownLoadBytes));
+                                mMsgBoxObj.transform.FindChild(mMsgBoxMsg).GetComponent<UILabel>().text = String.Format(FontTextPropertyMgr.GetStr(4500047), GetSizeStr(mAllNeedDownLoadBytes));
                             }
                             else
                             {
@@ -795,7 +792,7 @@ namespace FirstABPackResUpdate
                 }
 
 
-                if (mBuildOBBFileExcute)
+                if (mBuildFirstABPackExcute)
                 {
                     decompressThread1.Abort();
                 }
@@ -833,7 +830,7 @@ namespace FirstABPackResUpdate
                 }
 
 
-                if (mBuildOBBFileExcute)
+                if (mBuildFirstABPackExcute)
                 {
                     decompressThread2.Abort();
                 }
@@ -854,24 +851,24 @@ namespace FirstABPackResUpdate
                 fsRead.Read(readBytes, 0, (int)fsRead.Length);
                 fsRead.Close();
 
-                string strlenxml1 = System.Text.Encoding.UTF8.GetString(readBytes, 0, 10);
-                int lenxml1 = System.Convert.ToInt32(strlenxml1); //XmlHeader的字节长度
+                string strlenxml = System.Text.Encoding.UTF8.GetString(readBytes, 0, 10);
+                int lenxml = System.Convert.ToInt32(strlenxml); //XmlHeader的字节长度
 
                 xmlheader = new XmlDocument();
                 XmlReaderSettings settings = new XmlReaderSettings();
                 settings.IgnoreComments = true; //忽略文档里面的注释
-                XmlReader reader = XmlReader.Create(new MemoryStream(readBytes, 10, (lenxml1)), settings);
+                XmlReader reader = XmlReader.Create(new MemoryStream(readBytes, 10, lenxml), settings);
                 xmlheader.Load(reader);
                 reader.Close();
 
-                int allDataLength = (int)(readBytes.Length - 10 - (lenxml1));
+                int allDataLength = readBytes.Length - 10 - lenxml;
                 allData = new byte[allDataLength];
-                Array.Copy(readBytes, (lenxml1) + 10, allData, 0, allDataLength);
+                Array.Copy(readBytes, lenxml + 10, allData, 0, allDataLength);
                 readBytes = null;
             }
 
 
-            XmlNode entireNode = (xmlheader as XmlNode).ChildNodes[0];
+            XmlNode entireNode = xmlheader.ChildNodes[0];
             mAllNeedDecompressAssetCount1 = entireNode.ChildNodes.Count;
             for (int i = 0; i < entireNode.ChildNodes.Count; ++i)
             {
@@ -902,24 +899,24 @@ namespace FirstABPackResUpdate
                 fsRead.Read(readBytes, 0, (int)fsRead.Length);
                 fsRead.Close();
 
-                string strlenxml1 = System.Text.Encoding.UTF8.GetString(readBytes, 0, 10);
-                int lenxml1 = System.Convert.ToInt32(strlenxml1); //XmlHeader的字节长度
+                string strlenxml = System.Text.Encoding.UTF8.GetString(readBytes, 0, 10);
+                int lenxml = System.Convert.ToInt32(strlenxml); //XmlHeader的字节长度
 
                 xmlheader = new XmlDocument();
                 XmlReaderSettings settings = new XmlReaderSettings();
                 settings.IgnoreComments = true; //忽略文档里面的注释
-                XmlReader reader = XmlReader.Create(new MemoryStream(readBytes, 10, (lenxml1)), settings);
+                XmlReader reader = XmlReader.Create(new MemoryStream(readBytes, 10, lenxml), settings);
                 xmlheader.Load(reader);
                 reader.Close();
 
-                int allDataLength = (int)(readBytes.Length - 10 - (lenxml1));
+                int allDataLength = readBytes.Length - 10 - lenxml;
                 allData = new byte[allDataLength];
-                Array.Copy(readBytes, (lenxml1) + 10, allData, 0, allDataLength);
+                Array.Copy(readBytes, lenxml + 10, allData, 0, allDataLength);
                 readBytes = null;
             }
 
 
-            XmlNode entireNode = (xmlheader as XmlNode).ChildNodes[0];
+            XmlNode entireNode = xmlheader.ChildNodes[0];
             mAllNeedDecompressAssetCount2 = entireNode.ChildNodes.Count;
             for (int i = 0; i < entireNode.ChildNodes.Count; ++i)
             {
@@ -987,10 +984,10 @@ namespace FirstABPackResUpdate
             }
             GameObject obj = Instantiate(Launcher.GetPrefab(mMsgBoxPrefab)) as GameObject;
             obj.GetComponent<UIPanel>().depth = 20;
-            (obj.transform.FindChild(mMsgBoxMsg)).GetComponent<UILabel>().text = FontTextPropertyMgr.GetStr(4500020);
+            obj.transform.FindChild(mMsgBoxMsg).GetComponent<UILabel>().text = FontTextPropertyMgr.GetStr(4500020);
             SetLableWhitShadow(obj, mMsgBoxConfirmButtonLebel, "Shadow", FontTextPropertyMgr.GetStr(4500009));
             AddChild(GameObject.Find("UI Root"), obj);
-            UIEventListener listener = UIEventListener.Get((obj.transform.FindChild(mMsgBoxConfirmButton)).gameObject);
+            UIEventListener listener = UIEventListener.Get(obj.transform.FindChild(mMsgBoxConfirmButton).gameObject);
             listener.onClick += ExitGame;
 
             StopAllCoroutines();
@@ -1006,10 +1003,10 @@ namespace FirstABPackResUpdate
             }
             GameObject obj = Instantiate(Launcher.GetPrefab(mMsgBoxPrefab)) as GameObject;
             obj.GetComponent<UIPanel>().depth = 40;
-            (obj.transform.FindChild(mMsgBoxMsg)).GetComponent<UILabel>().text = FontTextPropertyMgr.GetStr(4500021);
+            obj.transform.FindChild(mMsgBoxMsg).GetComponent<UILabel>().text = FontTextPropertyMgr.GetStr(4500021);
             SetLableWhitShadow(obj, mMsgBoxConfirmButtonLebel, "Shadow", FontTextPropertyMgr.GetStr(4500009));
             AddChild(GameObject.Find("UI Root"), obj);
-            UIEventListener listener = UIEventListener.Get((obj.transform.FindChild(mMsgBoxConfirmButton)).gameObject);
+            UIEventListener listener = UIEventListener.Get(obj.transform.FindChild(mMsgBoxConfirmButton).gameObject);
             listener.onClick += ExitGame;
 
             StopAllCoroutines();
@@ -1209,8 +1206,8 @@ namespace FirstABPackResUpdate
 
         public static void SetLableWhitShadow(GameObject parent, string path, string shadowName, string text)
         {
-            (parent.transform.FindChild(path)).GetComponent<UILabel>().text = text;
-            (parent.transform.FindChild(path + "/" + shadowName)).GetComponent<UILabel>().text = text;
+            parent.transform.FindChild(path).GetComponent<UILabel>().text = text;
+            parent.transform.FindChild(path + "/" + shadowName).GetComponent<UILabel>().text = text;
         }
 
         public static void SetLableWhitShadow(string path, string shadowName, string text)
