@@ -27,7 +27,7 @@ namespace OBBResUpdate
         private string mCurVersion = "UI Root/BanBen/DanQian";  //当前版本
         private string mCurDownLoadFile;
 
-        private const string SZMD5FileName = "OBBFileSize.txt";
+        private const string SZFileSizeFileName = "OBBFileSize.txt";
         private const string OBBFileServerName = "OBBFileServer.txt";
 
         private delegate void HandleFinishDownload();
@@ -118,7 +118,7 @@ namespace OBBResUpdate
             mBadConnectObj = GameObject.Find("UI Root").transform.FindChild("BadConnect").gameObject;
             mBadConnectObj.GetComponent<UILabel>().text = FontTextPropertyMgr.GetStr(4500001);
             SetLableWhitShadow(mMsgBoxObj, "Title", "Shadow", FontTextPropertyMgr.GetStr(4500002));
-            SetLableWhitShadow(mMsgBoxObj, "Button3/Background/Label", "Shadow", FontTextPropertyMgr.GetStr(4500003));
+            SetLableWhitShadow(mMsgBoxObj, mMsgBoxConfirmButtonLebel, "Shadow", FontTextPropertyMgr.GetStr(4500003));
 
 
             TextAsset info = Resources.Load("OBBFileServer") as TextAsset;
@@ -226,7 +226,7 @@ namespace OBBResUpdate
         {
             get
             {
-                return (int)(mAllNeedDecompressAssetCount != 0 ? ((float)mCurrentDecompressAssetCount / (float)mAllNeedDecompressAssetCount) * 100 : 0);
+                return (int)(mAllNeedDecompressAssetCount != 0 ? ((float)mCurrentDecompressAssetCount / mAllNeedDecompressAssetCount) * 100 : 0);
             }
         }
 
@@ -531,9 +531,9 @@ namespace OBBResUpdate
                 // 进入md5比对环节
                 if (info[3].Equals(OBBGuid))
                 {
-                    string serverMD5 = ServerRootPahtCareVersion + "/" + SZMD5FileName + mServerFileSuffix;
+                    string serverFileSize = ServerRootPahtCareVersion + "/" + SZFileSizeFileName + mServerFileSuffix;
                     List<System.Object> param = new List<System.Object>();
-                    param.Add(serverMD5);
+                    param.Add(serverFileSize);
                     mDownLoadServerMD5 = true;
                     HandleFinishDownload handleFinishDown = delegate
                     {
@@ -598,17 +598,17 @@ namespace OBBResUpdate
 
         EUpdateFlag CheckVersion(VersionFile local, VersionFile server)
         {
-            string[] path = local.mVersion.Split('.');
-            string[] serverPath = server.mVersion.Split('.');
+            string[] localVer = local.mVersion.Split('.');
+            string[] serverVer = server.mVersion.Split('.');
             int major, minor, revision, build, serverMajor, serverMinor, serverRevision, serverBuild;
-            major = Convert.ToInt32(path[0]);
-            minor = Convert.ToInt32(path[1]);
-            revision = Convert.ToInt32(path[2]);
-            build = Convert.ToInt32(path[3]);
-            serverMajor = Convert.ToInt32(serverPath[0]);
-            serverMinor = Convert.ToInt32(serverPath[1]);
-            serverRevision = Convert.ToInt32(serverPath[2]);
-            serverBuild = Convert.ToInt32(serverPath[3]);
+            major = Convert.ToInt32(localVer[0]);
+            minor = Convert.ToInt32(localVer[1]);
+            revision = Convert.ToInt32(localVer[2]);
+            build = Convert.ToInt32(localVer[3]);
+            serverMajor = Convert.ToInt32(serverVer[0]);
+            serverMinor = Convert.ToInt32(serverVer[1]);
+            serverRevision = Convert.ToInt32(serverVer[2]);
+            serverBuild = Convert.ToInt32(serverVer[3]);
 
             if (serverMajor > major || (serverMajor == major && serverMinor > minor))
             {
@@ -975,8 +975,7 @@ namespace OBBResUpdate
             if (!File.Exists(oPath))
             {
                 // 加载整包
-                UnityEngine.Object o = Resources.Load(path);
-                TextAsset textO = o as TextAsset;
+                TextAsset textO = Resources.Load(path) as TextAsset;
                 if (null == textO)
                 {
                     mCurError = "load : " + path + " bundleFile error!!!";
