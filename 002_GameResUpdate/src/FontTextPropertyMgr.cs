@@ -64,8 +64,8 @@ public class FontTextPropertyMgr
             // "French/FontText".
             TextAsset assetTxt = Resources.Load(string.Format("{0}/FontText", lauStr)) as TextAsset;
 
-            Stream FileStream = new MemoryStream(assetTxt.bytes);
-            StreamReader strReader = new StreamReader(FileStream, System.Text.Encoding.UTF8);
+            Stream memStream = new MemoryStream(assetTxt.bytes);
+            StreamReader strReader = new StreamReader(memStream, System.Text.Encoding.UTF8);
             string strLine;
             while ((strLine = strReader.ReadLine()) != null)
             {
@@ -87,8 +87,8 @@ public class FontTextPropertyMgr
             }
             strReader.Close();
             strReader.Dispose();
-            FileStream.Close();
-            FileStream.Dispose();
+            memStream.Close();
+            memStream.Dispose();
         }
         if (propertyCfgList.ContainsKey(key))
         {

@@ -31,8 +31,7 @@ namespace GameResUpdate
             if (null == mCommonInfoUpload)
             {
                 GameObject obj = new GameObject("CommonInfoUpload");
-                CommonInfoUpload client = obj.AddComponent<CommonInfoUpload>();
-                mCommonInfoUpload = client;
+                mCommonInfoUpload = obj.AddComponent<CommonInfoUpload>();
             }
         }
 
